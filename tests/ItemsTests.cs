@@ -112,8 +112,7 @@ public class ItemsTests : IClassFixture<WebApplicationFactory<Program>>, IAsyncL
         var fileName = NewFileName(".png");
         var result = await Send(HttpMethod.Post, "Upload", Form(fileName, 10, ("key", created["Id"].ToString())));
         Assert.Equal(fileName, (string)result["content"]);
-        Assert.True(Uploaded(fileName));
-        Assert.Equal(fileName, (string)(await Read(created["Id"]))["Image"]);
+        await AssertSavedWithFile(created["Id"], "with image", fileName);
     }
 
     [Fact]
