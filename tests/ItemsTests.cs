@@ -147,7 +147,7 @@ public class ItemsTests : IClassFixture<WebApplicationFactory<Program>>, IAsyncL
     public async Task ListFlex_answers_a_header_and_one_flex_item_a_record()
     {
         var created = await CreateItem("flex listed");
-        var result = await Send(HttpMethod.Get, "ListFlex", Json(new { key = "" }));
+        var result = await Send(HttpMethod.Get, "ListFlex");
         var items = (JArray)result["content"]["items"];
         Assert.Equal("object", (string)items[3]);
         Assert.Equal(10 + (int)result["total"], items.Count);
@@ -185,7 +185,11 @@ public class ItemsTests : IClassFixture<WebApplicationFactory<Program>>, IAsyncL
         var text = NewFileName(".txt");
         result = await Send(HttpMethod.Post, "Upload", Form(text, 10, ("key", created["Id"].ToString())));
         Assert.False(Uploaded(text));
-        Assert.Equal(JTokenType.Null, result["content"].Type);
+        Assert.Equal(text + " file extension is not allowed.", (string)result["errors"][0]["defaultMessage"]);
+
+        var upperCase = NewFileName(".PNG");
+        result = await Send(HttpMethod.Post, "Upload", Form(upperCase, 10, ("key", created["Id"].ToString())));
+        Assert.Equal(upperCase, (string)result["content"]);
     }
 
     [Fact]

@@ -82,13 +82,17 @@ namespace WindnTrees.Abstraction.Core.Controllers
                     {
                         string[] allowedExt = new[] { ".jpg", ".png" };
                         var fileExt = System.IO.Path.GetExtension(file.FileName);
-                        if (FilesExtensionsLimit.Contains(fileExt))
+                        if (FilesExtensionsLimit.Contains(fileExt, StringComparer.OrdinalIgnoreCase))
                         {
                             var path = Path.Combine(this.GetUploadFolderPath(), Path.GetFileName(file.FileName));
-                            FileStream stream = new FileStream(path, FileMode.CreateNew);
+                            using FileStream stream = new FileStream(path, FileMode.CreateNew);
                             await file.CopyToAsync(stream);
                             stream.Close();
                             return file.FileName;
+                        }
+                        else
+                        {
+                            throw new Exception(string.Format("{0} file extension is not allowed.", file.FileName));
                         }
                     }
                     else

@@ -32,7 +32,7 @@ namespace WindnTrees.Abstraction.Core.Controllers
         }
 
         [HttpGet]
-        public virtual JsonResult ListFlex([FromBody] WebInput webInput)
+        public virtual JsonResult ListFlex([FromQuery] WebInput webInput)
         {
             try
             {

@@ -41,6 +41,8 @@ namespace WindnTrees.Abstraction.Core.Controllers
             }
             else
             {
+                if (fileName != null)
+                    System.IO.File.Delete(System.IO.Path.Combine(GetUploadFolderPath(), System.IO.Path.GetFileName(fileName)));
                 return GetModelStateResultObject(savedContentObject, ModelState);
             }
         }
@@ -72,6 +74,8 @@ namespace WindnTrees.Abstraction.Core.Controllers
             }
             else
             {
+                if (fileName != null)
+                    System.IO.File.Delete(System.IO.Path.Combine(GetUploadFolderPath(), System.IO.Path.GetFileName(fileName)));
                 return GetModelStateResultObject(savedContentObject, ModelState);
             }
         }
