@@ -35,14 +35,14 @@ namespace WindnTrees.Abstraction.Core.Controllers
         {
             List<ErrorObject> errors = new List<ErrorObject>();
 
-            foreach (var modelSate in modelStateErrors)
+            foreach (var modelState in modelStateErrors)
             {
-                var errorMessages = from error in modelSate.Value.Errors
+                var errorMessages = from error in modelState.Value.Errors
                                     select error;
 
                 foreach (var errorMessage in errorMessages)
                 {
-                    errors.Add(new ErrorObject(modelSate.Key, errorMessage.ErrorMessage));
+                    errors.Add(new ErrorObject(modelState.Key, errorMessage.ErrorMessage));
                 }
             }
 
