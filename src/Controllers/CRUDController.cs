@@ -37,18 +37,14 @@ namespace WindnTrees.Abstraction.Core.Controllers
 
             foreach (var modelState in modelStateErrors)
             {
-                var errorMessages = from error in modelState.Value.Errors
-                                    select error;
-
-                foreach (var errorMessage in errorMessages)
+                foreach (var error in modelState.Value.Errors)
                 {
-                    errors.Add(new ErrorObject(modelState.Key, errorMessage.ErrorMessage));
+                    errors.Add(new ErrorObject(modelState.Key, error.ErrorMessage));
                 }
             }
 
 
-            JsonResult json = GetObjectResult(contentObject, errors);
-            return json;
+            return GetObjectResult(contentObject, errors);
              
         }
 

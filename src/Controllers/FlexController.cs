@@ -21,7 +21,7 @@ namespace WindnTrees.Abstraction.Core.Controllers
         {
             try
             {
-                var contentObject = (T)GetRepository().Read(id);
+                var contentObject = GetRepository().Read(id);
                 contentObject = PostRead(contentObject);
                 return GetObjectResult(WindnTrees.Abstraction.Core.Results.FlexObject.constructFlexObject(contentObject, this.Request.PathBase.Value), null);
             }
