@@ -161,9 +161,11 @@ public class ItemsTests : IClassFixture<WebApplicationFactory<Program>>, IAsyncL
         Assert.Equal("Name", (string)result["errors"][0]["field"]);
         Assert.Equal("The Name field is required.", (string)result["errors"][0]["defaultMessage"]);
 
-        result = await Send(HttpMethod.Post, "CreateFileContent", Form(NewFileName(".png"), 10));
+        var rejected = NewFileName(".png");
+        result = await Send(HttpMethod.Post, "CreateFileContent", Form(rejected, 10));
         Assert.Equal(JTokenType.Null, result["content"].Type);
         Assert.Equal("Name", (string)result["errors"][0]["field"]);
+        Assert.False(Uploaded(rejected));
     }
 
     [Fact]

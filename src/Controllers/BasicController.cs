@@ -66,6 +66,11 @@ namespace WindnTrees.Abstraction.Core.Controllers
             return @"\uploads\";
         }
 
+        protected String GetUploadedFilePath(String fileName)
+        {
+            return Path.Combine(this.GetUploadFolderPath(), Path.GetFileName(fileName));
+        }
+
         protected virtual bool SaveFileRecord(object recordId, String fileName)
         {
             return false;
@@ -84,7 +89,7 @@ namespace WindnTrees.Abstraction.Core.Controllers
                         var fileExt = System.IO.Path.GetExtension(file.FileName);
                         if (FilesExtensionsLimit.Contains(fileExt, StringComparer.OrdinalIgnoreCase))
                         {
-                            var path = Path.Combine(this.GetUploadFolderPath(), Path.GetFileName(file.FileName));
+                            var path = GetUploadedFilePath(file.FileName);
                             using FileStream stream = new FileStream(path, FileMode.CreateNew);
                             await file.CopyToAsync(stream);
                             stream.Close();

@@ -42,7 +42,7 @@ namespace WindnTrees.Abstraction.Core.Controllers
             else
             {
                 if (fileName != null)
-                    System.IO.File.Delete(System.IO.Path.Combine(GetUploadFolderPath(), System.IO.Path.GetFileName(fileName)));
+                    System.IO.File.Delete(GetUploadedFilePath(fileName));
                 return GetModelStateResultObject(savedContentObject, ModelState);
             }
         }
@@ -75,7 +75,7 @@ namespace WindnTrees.Abstraction.Core.Controllers
             else
             {
                 if (fileName != null)
-                    System.IO.File.Delete(System.IO.Path.Combine(GetUploadFolderPath(), System.IO.Path.GetFileName(fileName)));
+                    System.IO.File.Delete(GetUploadedFilePath(fileName));
                 return GetModelStateResultObject(savedContentObject, ModelState);
             }
         }
