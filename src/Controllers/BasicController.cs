@@ -92,7 +92,6 @@ namespace WindnTrees.Abstraction.Core.Controllers
                             var path = GetUploadedFilePath(file.FileName);
                             using FileStream stream = new FileStream(path, FileMode.CreateNew);
                             await file.CopyToAsync(stream);
-                            stream.Close();
                             return file.FileName;
                         }
                         else
